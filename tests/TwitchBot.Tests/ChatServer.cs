@@ -83,14 +83,16 @@ namespace TwitchBot.Tests
         /// Sends a chat line from user to #channel.
         /// </summary>
         public Task Say(string user, string channel, string text) =>
-            writer.WriteLineAsync($":{user}!{user}@host PRIVMSG #{channel} :{text}");
+            Send($":{user}!{user}@host PRIVMSG #{channel} :{text}");
+
+        public Task Send(string line) => writer.WriteLineAsync(line);
 
         /// <summary>
         /// Sends a PING and reads until its PONG, so that every line sent before has been handled.
         /// </summary>
         public async Task<List<string>> Sync()
         {
-            await writer.WriteLineAsync("PING :sync");
+            await Send("PING :sync");
             List<string> lines = new List<string>();
             for (string line = await ReadLine(); line != "PONG :sync"; line = await ReadLine())
                 lines.Add(line);
