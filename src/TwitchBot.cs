@@ -50,12 +50,12 @@ namespace TwitchBot
             await streamWriter.FlushAsync();
             connected.SetResult(0);
 
-            // Reads the server one line at a time for the whole lifetime of the bot.
+            // Reads the server one line at a time until the server closes the connection.
             while (true)
             {
                 string? readString = await streamReader.ReadLineAsync();
                 if (readString == null)
-                    continue;
+                    throw new IOException("The server closed the connection.");
 
                 // Raw server lines are echoed only while the list is closed, because an open list
                 // redraws the console.
@@ -95,7 +95,7 @@ namespace TwitchBot
                         else
                         if (data.BotUsername != username)
                         {
-                            sendMassageToAllChanels(data.CloseWiatingListText);
+                            await sendMassageToAllChanels(data.CloseWiatingListText);
                         }
 
                     }
@@ -153,7 +153,7 @@ namespace TwitchBot
                         currentPlayer += user + ", ";
                     }
 
-                    await sendMassageToAllChanels(data.GetNextPlayerFromListText.Replace("{nexstPlayer}", currentPlayer));
+                    await sendMassageToAllChanels(data.GetNextPlayerFromListText.Replace("{nexstPlayer}", currentPlayer).Replace("{channel}", channel));
                 }
 
             }

@@ -5,10 +5,10 @@ namespace AsyncAwaitBestPractices
     public static class SafeFireAndForgetExtensions
     {
         /// <summary>
-        /// Lets the task run on without being awaited; an exception from it is caught and written
-        /// to the error output, so that it cannot end the process.
+        /// Lets the task run on without being awaited; an exception from it is caught and handed to
+        /// onException, so that it cannot end the process unless the handler does.
         /// </summary>
-        public static async void SafeFireAndForget(this Task task)
+        public static async void SafeFireAndForget(this Task task, Action<Exception>? onException = null)
         {
             try
             {
@@ -16,7 +16,7 @@ namespace AsyncAwaitBestPractices
             }
             catch (Exception exception)
             {
-                Console.Error.WriteLine(exception.Message);
+                onException?.Invoke(exception);
             }
         }
     }

@@ -11,10 +11,6 @@ namespace TwitchBot.Tests
     /// </summary>
     public class ChatServer
     {
-        // The server side of every connection stays referenced until the test run ends: once it
-        // closes, the bot's read loop spins.
-        static readonly List<TcpClient> connections = new List<TcpClient>();
-
         public TwitchBot Bot = null!;
         /// <summary>
         /// What the bot wrote from its start until the first PONG.
@@ -27,10 +23,28 @@ namespace TwitchBot.Tests
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            WriteSettings(((IPEndPoint)listener.LocalEndpoint).Port, maxWaitingListMember);
+
+            ChatServer server = new ChatServer { Bot = new TwitchBot() };
+            server.Bot.Run().SafeFireAndForget();
+            TcpClient connection = await listener.AcceptTcpClientAsync();
+            listener.Stop();
+            server.reader = new StreamReader(connection.GetStream());
+            server.writer = new StreamWriter(connection.GetStream()) { NewLine = "\r\n", AutoFlush = true };
+            await server.Bot.JoinChannel();
+            server.StartLines = await server.Sync();
+            return server;
+        }
+
+        /// <summary>
+        /// Writes confic.json for a bot on 127.0.0.1 at port.
+        /// </summary>
+        public static void WriteSettings(int port, int maxWaitingListMember = 20)
+        {
             File.WriteAllText("confic.json", JsonSerializer.Serialize(new Dictionary<string, object>
             {
                 ["Ip"] = "127.0.0.1",
-                ["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port,
+                ["Port"] = port,
                 ["Password"] = "oauth:token",
                 ["BotUsername"] = "bot",
                 ["Channels"] = new[] { "chan1", "chan2" },
@@ -54,17 +68,6 @@ namespace TwitchBot.Tests
                 ["OpenWiatingListText"] = "open",
                 ["CloseWiatingListText"] = "closed",
             }));
-
-            ChatServer server = new ChatServer { Bot = new TwitchBot() };
-            server.Bot.Run().SafeFireAndForget();
-            TcpClient connection = await listener.AcceptTcpClientAsync();
-            listener.Stop();
-            connections.Add(connection);
-            server.reader = new StreamReader(connection.GetStream());
-            server.writer = new StreamWriter(connection.GetStream()) { NewLine = "\r\n", AutoFlush = true };
-            await server.Bot.JoinChannel();
-            server.StartLines = await server.Sync();
-            return server;
         }
 
         /// <summary>

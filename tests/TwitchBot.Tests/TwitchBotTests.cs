@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace TwitchBot.Tests
@@ -36,6 +39,45 @@ namespace TwitchBot.Tests
                 "JOIN #chan1", "PRIVMSG #chan1 : hello from bot ",
                 "JOIN #chan2", "PRIVMSG #chan2 : hello from bot ",
             }, server.StartLines);
+        }
+
+        [Fact]
+        public async Task StartEndsWithTheErrorWhenTheServerIsUnreachableOrClosesTheConnection()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ChatServer.WriteSettings(((IPEndPoint)listener.LocalEndpoint).Port);
+
+            Process bot = StartProgram();
+            StreamReader reader = new StreamReader((await listener.AcceptTcpClientAsync()).GetStream());
+            listener.Stop();
+            // Reads the login and both joins and greetings, each line followed by a blank one, so
+            // that the bot has written all it will before the connection closes.
+            for (int i = 0; i < 12; i++)
+                await reader.ReadLineAsync();
+            reader.Close();
+            Assert.Equal("The server closed the connection.", await ExitError(bot));
+
+            Assert.Equal("Connection refused", await ExitError(StartProgram()));
+        }
+
+        /// <summary>
+        /// Starts the bot as its own process, as `dotnet run` does, with the confic.json written here.
+        /// </summary>
+        static Process StartProgram() => Process.Start(new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location)
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        })!;
+
+        /// <summary>
+        /// Waits for the process to end with code 1 and gives what it wrote to the error output.
+        /// </summary>
+        static async Task<string> ExitError(Process process)
+        {
+            await process.WaitForExitAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(1, process.ExitCode);
+            return (await process.StandardError.ReadToEndAsync()).Trim();
         }
 
         [Fact]
