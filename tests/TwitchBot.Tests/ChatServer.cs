@@ -21,9 +21,7 @@ namespace TwitchBot.Tests
 
         public static async Task<ChatServer> StartBot(int maxWaitingListMember = 20)
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            WriteSettings(((IPEndPoint)listener.LocalEndpoint).Port, maxWaitingListMember);
+            TcpListener listener = Listen(maxWaitingListMember);
 
             ChatServer server = new ChatServer { Bot = new TwitchBot() };
             server.Bot.Run().SafeFireAndForget();
@@ -37,14 +35,16 @@ namespace TwitchBot.Tests
         }
 
         /// <summary>
-        /// Writes confic.json for a bot on 127.0.0.1 at port.
+        /// Listens on a free port of 127.0.0.1 and writes confic.json for a bot that connects there.
         /// </summary>
-        public static void WriteSettings(int port, int maxWaitingListMember = 20)
+        public static TcpListener Listen(int maxWaitingListMember = 20)
         {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
             File.WriteAllText("confic.json", JsonSerializer.Serialize(new Dictionary<string, object>
             {
                 ["Ip"] = "127.0.0.1",
-                ["Port"] = port,
+                ["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port,
                 ["Password"] = "oauth:token",
                 ["BotUsername"] = "bot",
                 ["Channels"] = new[] { "chan1", "chan2" },
@@ -68,6 +68,7 @@ namespace TwitchBot.Tests
                 ["OpenWiatingListText"] = "open",
                 ["CloseWiatingListText"] = "closed",
             }));
+            return listener;
         }
 
         /// <summary>

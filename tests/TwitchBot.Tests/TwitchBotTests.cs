@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net;
 using System.Net.Sockets;
 using Xunit;
 
@@ -44,9 +43,7 @@ namespace TwitchBot.Tests
         [Fact]
         public async Task StartEndsWithTheErrorWhenTheServerIsUnreachableOrClosesTheConnection()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            ChatServer.WriteSettings(((IPEndPoint)listener.LocalEndpoint).Port);
+            TcpListener listener = ChatServer.Listen();
 
             Process bot = StartProgram();
             StreamReader reader = new StreamReader((await listener.AcceptTcpClientAsync()).GetStream());
