@@ -17,7 +17,7 @@ namespace TwitchBot
             await twitchBot.JoinChannel();
 
             // Keeps the process alive; the bot runs until the process is stopped or Run fails.
-            await Task.Delay(-1);
+            await Task.Delay(Timeout.Infinite);
         }
     }
 }
