@@ -189,7 +189,7 @@ namespace TwitchBot
                 {
                     waitingList.Add(username);
                     // After Add the new name is last, so Count is its 1-based position.
-                    await sendMassageToAllChanels(data.JoinText.Replace("{username}", username).Replace("{channel}", channel).Replace("{userListPos}", (waitingList.Count).ToString()));
+                    await sendMassageToAllChanels(data.JoinText.Replace("{username}", username).Replace("{channel}", channel).Replace("{userListPos}", waitingList.Count.ToString()));
                 }
                 else await sendMassageToAllChanels(data.ListFullText.Replace("{username}", username).Replace("{channel}", channel));
             }
@@ -247,7 +247,7 @@ namespace TwitchBot
         {
             foreach (var channel in data.Channels)
             {
-                await SendMassage(channel.ToString(), message);
+                await SendMassage(channel, message);
             }
         }
 
