@@ -73,10 +73,10 @@ namespace TwitchBot
 
                     if (readStringChunks[1] == "PRIVMSG")
                     {
-                        int mindex = readStringChunks[0].IndexOf("!");
+                        int nickEnd = readStringChunks[0].IndexOf("!");
                         // The prefix looks like ":nick!user@host", so the nick lies between the
                         // colon and '!'. Example: ":anna!anna@host" gives index 5 and "anna".
-                        string username = readStringChunks[0].Substring(1, mindex - 1);
+                        string username = readStringChunks[0].Substring(1, nickEnd - 1);
 
                         // Searching from 1 skips the prefix colon and finds the colon that starts
                         // the chat text.
